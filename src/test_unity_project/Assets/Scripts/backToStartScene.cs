@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public class backToStartScene : MonoBehaviour
+{
+    public void startScene()
+    {
+        SceneManager.LoadScene("startScene");
+    }
+}
