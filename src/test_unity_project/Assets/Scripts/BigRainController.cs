@@ -20,7 +20,7 @@ public class BigRainController : MonoBehaviour
     [HideInInspector]
     public GameObject rain4Object;
     private Rain4Controller rain4Controller;
-    private TrailRenderer rain4Trail;
+    private LineRenderer rain4Trail;
 
     [Header("UI Settings")]
     private TextMeshProUGUI gvText;
@@ -318,7 +318,7 @@ public class BigRainController : MonoBehaviour
         // 检查rain4是否有Unity内置的TrailRenderer组件
         if (rain4Trail == null)
         {
-            rain4Trail = rain4Object.GetComponent<TrailRenderer>();
+            rain4Trail = rain4Object.GetComponent<LineRenderer>();
             if (rain4Trail == null)
             {
                 Debug.LogWarning("BigRainController: rain4没有Unity内置的TrailRenderer组件");
