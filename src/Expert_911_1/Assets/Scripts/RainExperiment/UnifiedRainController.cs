@@ -251,7 +251,7 @@ public class UnifiedRainController : MonoBehaviour
                 
                 field = typeof(Rain3Controller).GetField("isControllingRain4",
                     System.Reflection.BindingFlags.NonPublic | 
-                    System.Reflection.BindingFlags.Instance);
+                    System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
                     
                 if (field != null)
                 {
