@@ -25,7 +25,7 @@ namespace UnityEngine
         {
             Time.deltaTime = deltaTime;
             Input.BeginFrame();
-            foreach (MonoBehaviour behaviour in LiveBehaviours().Where(b => !b.started))
+            foreach (MonoBehaviour behaviour in Behaviours().Where(b => !b.started && IsLive(b)))
             {
                 behaviour.started = true;
                 Call(behaviour, "Start");
@@ -33,12 +33,9 @@ namespace UnityEngine
             MoveBodies(deltaTime);
             SendContacts();
             SendMouseMessages();
-            foreach (MonoBehaviour behaviour in LiveBehaviours().Where(b => b.started))
+            foreach (MonoBehaviour behaviour in Behaviours().Where(b => b.started && IsLive(b)))
             {
-                if (IsLive(behaviour))
-                {
-                    Call(behaviour, "Update");
-                }
+                Call(behaviour, "Update");
             }
             RunCoroutines();
             EndFrame(deltaTime);
@@ -46,7 +43,7 @@ namespace UnityEngine
 
         private static bool IsLive(MonoBehaviour behaviour) => !behaviour.destroyed && behaviour.enabled && behaviour.gameObject.activeInHierarchy;
 
-        private static List<MonoBehaviour> LiveBehaviours() => Find<MonoBehaviour>(false).Where(IsLive).ToList();
+        private static List<MonoBehaviour> Behaviours() => Find<MonoBehaviour>(false).ToList();
 
         internal static IEnumerable<T> Find<T>(bool includeInactive) where T : class
         {
@@ -316,7 +313,10 @@ namespace UnityEngine
             }
             if (pendingScene != null)
             {
-                objects.ToArray().ToList().ForEach(DestroyNow);
+                foreach (GameObject obj in objects.ToArray())
+                {
+                    DestroyNow(obj);
+                }
                 destroyQueue.Clear();
                 SceneManager.Activate(pendingScene);
                 pendingScene = null;
