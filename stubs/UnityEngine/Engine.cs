@@ -20,6 +20,7 @@ namespace UnityEngine
         private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
         private static HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
         private static GameObject mouseTarget;
+        private const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
         public static void Step(float deltaTime)
         {
@@ -74,7 +75,7 @@ namespace UnityEngine
             {
                 for (Type t = type; method == null && t != typeof(MonoBehaviour); t = t.BaseType)
                 {
-                    method = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).FirstOrDefault(m => m.Name == message);
+                    method = t.GetMethods(Declared).FirstOrDefault(m => m.Name == message);
                 }
                 messages[(type, message)] = method;
             }
@@ -110,33 +111,38 @@ namespace UnityEngine
             component.gameObject = owner;
             FillSerializedFields(component);
             owner.components.Add(component);
-            if (component is MonoBehaviour behaviour && owner.activeInHierarchy)
-            {
-                behaviour.awoken = true;
-                Call(behaviour, "Awake");
-            }
+            Wake(owner);
             return component;
         }
 
         // 与 Unity 的序列化器相同：为空的可序列化类字段（如 UnityEvent）创建实例
         private static void FillSerializedFields(Component component)
         {
-            for (Type t = component.GetType(); t != typeof(Component); t = t.BaseType)
+            foreach (FieldInfo field in FieldsUpTo(component.GetType(), typeof(Component)))
             {
-                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                Type fieldType = field.FieldType;
+                bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeField), false);
+                if (serialized && fieldType.IsClass && fieldType.IsDefined(typeof(SerializableAttribute), false) && fieldType.Namespace?.StartsWith("System") != true
+                    && fieldType.GetConstructor(Type.EmptyTypes) != null && field.GetValue(component) == null)
                 {
-                    Type fieldType = field.FieldType;
-                    bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeField), false);
-                    if (serialized && fieldType.IsClass && fieldType.IsDefined(typeof(SerializableAttribute), false) && fieldType.Namespace?.StartsWith("System") != true
-                        && fieldType.GetConstructor(Type.EmptyTypes) != null && field.GetValue(component) == null)
-                    {
-                        field.SetValue(component, Activator.CreateInstance(fieldType));
-                    }
+                    field.SetValue(component, Activator.CreateInstance(fieldType));
                 }
             }
         }
 
-        // 物体被激活时，唤醒尚未 Awake 的脚本
+        // 沿继承链向上、直到 stop（或 Component）为止声明的实例字段
+        private static IEnumerable<FieldInfo> FieldsUpTo(Type type, Type stop)
+        {
+            for (Type t = type; t != stop && t != typeof(Component); t = t.BaseType)
+            {
+                foreach (FieldInfo field in t.GetFields(Declared))
+                {
+                    yield return field;
+                }
+            }
+        }
+
+        // 活动物体（刚加组件或刚被激活）上尚未 Awake 的脚本立即 Awake
         internal static void Wake(GameObject obj)
         {
             foreach (MonoBehaviour behaviour in obj.GetComponentsInChildren<MonoBehaviour>().Where(b => !b.awoken))
@@ -155,12 +161,9 @@ namespace UnityEngine
             foreach (Component source in original.components.Skip(1))
             {
                 Component target = AddComponent(copy, source.GetType());
-                for (Type t = source.GetType(); t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
+                foreach (FieldInfo field in FieldsUpTo(source.GetType(), typeof(MonoBehaviour)))
                 {
-                    foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    {
-                        field.SetValue(target, field.GetValue(source));
-                    }
+                    field.SetValue(target, field.GetValue(source));
                 }
             }
             copy.SetActive(original.activeSelf);
