@@ -202,10 +202,14 @@ public class Level2And3Tests
         Assert.False(rains.rain3.activeSelf);
 
         rains.ResetRainDrops();
-        Assert.True(rains.rain3.activeSelf);
         Assert.Equal(new Vector3(2f, 0f, 0f), rains.rain3.transform.position);
-        // 长大后的 rain3 与 rain4 在原位已经重叠：先把 rain4 移开
-        rains.rain4.transform.position = new Vector3(7f, 4f, 0f);
+        foreach (GameObject rain in new[] { rains.rain2, rains.rain3, rains.rain4 })
+        {
+            Assert.Equal(Vector3.one, rain.transform.localScale);
+        }
+        SceneHost.Run(5 * SceneHost.Frame);
+        Assert.True(rains.rain3.activeSelf);
+        Assert.Equal(Vector3.one, rains.rain4.transform.localScale);
         SceneHost.DragInto(rains.rain1, rains.rain2);
         SceneHost.DragInto(rains.rain2, rains.rain3);
         Vector3 target = rains.rain3.transform.position + new Vector3(1f, 0f, 0f);

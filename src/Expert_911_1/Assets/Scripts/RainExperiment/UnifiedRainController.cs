@@ -232,7 +232,7 @@ public class UnifiedRainController : MonoBehaviour
                     field.SetValue(r2, false);
                 }
                 
-                r2.ResetDragDistance();
+                r2.UpdateInitialScale();
             }
 
             Rain3Controller r3 = rain3.GetComponent<Rain3Controller>();
@@ -258,7 +258,7 @@ public class UnifiedRainController : MonoBehaviour
                     field.SetValue(r3, false);
                 }
                 
-                r3.ResetDragDistance();
+                r3.UpdateInitialScale();
             }
 
             Rain4Controller r4 = rain4.GetComponent<Rain4Controller>();
@@ -275,7 +275,7 @@ public class UnifiedRainController : MonoBehaviour
                     field.SetValue(r4, false);
                 }
                 
-                r4.ResetDragDistance();
+                r4.UpdateInitialScale();
             }
 
             Debug.Log("雨滴状态已重置");
