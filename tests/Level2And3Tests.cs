@@ -68,11 +68,11 @@ public class Level2And3Tests
     /// <summary>
     /// Level3：主摄像机、Canvas 与 gv、不再下落的 rain4、bigRainContactLadybugp、ladybugp 和 bigRain
     /// </summary>
-    private static BigRainController Level3(Vector3 bigRainPosition)
+    private static BigRainController Level3(Vector3 bigRainPosition, bool withGv = true)
     {
         SceneHost.Load("Level3");
         SceneHost.CreateMainCamera();
-        gv = SceneHost.CreateCanvasWithGv();
+        gv = withGv ? SceneHost.CreateCanvasWithGv() : null;
         GameObject rain4Object = new GameObject("rain4");
         rain4Object.transform.position = new Vector3(3f, 0f, 0f);
         rain4 = rain4Object.AddComponent<Rain4Controller>();
@@ -130,11 +130,15 @@ public class Level2And3Tests
         Assert.Equal(2f, rain4.transform.localScale.x, 4);
         Assert.True(bigRain == null);
 
-        // rain4 自己碰到 bigRain 时播放它的水滴碰撞音效
-        Level3(new Vector3(3f, 0f, 0f));
+        // 碰撞体重叠：触发和 Update 的距离检测同一帧都命中，rain4 只变大一次；rain4 自己播放它的水滴碰撞音效
+        bigRain = Level3(new Vector3(3f, 0f, 0f));
+        sounds = 0;
+        bigRain.waterCollisionSound.AddListener(() => sounds++);
         int rain4Sounds = 0;
         rain4.waterCollisionSound.AddListener(() => rain4Sounds++);
         Engine.Step(SceneHost.Frame);
+        Assert.Equal(2f, rain4.transform.localScale.x, 2);
+        Assert.Equal(1, sounds);
         Assert.Equal(1, rain4Sounds);
     }
 
@@ -154,12 +158,14 @@ public class Level2And3Tests
         Assert.True(contactEffect.activeSelf);
         Assert.True(gv.activeSelf);
         Assert.True(bigRain == null);
-        GameObject runner = GameObject.Find("TempCoroutineRunner");
-        Assert.Equal(withGameManager, runner == null);
-        SceneHost.Run(1.55f);
+        // 摄像机震动总在临时运行器上；没有 GameManager 时 bigRainContactLadybugp 也用一个
+        Assert.Equal(withGameManager ? 1 : 2, UnityEngine.Object.FindObjectsOfType<TempCoroutineRunner>().Length);
+        SceneHost.Run(0.2f);
+        Assert.Equal(new Vector3(0f, 0f, -10f), Camera.main.transform.position);
+        SceneHost.Run(1.35f);
         Assert.False(contactEffect.activeSelf);
         SceneHost.Run(0.6f);
-        Assert.True(runner == null);
+        Assert.Empty(UnityEngine.Object.FindObjectsOfType<TempCoroutineRunner>());
     }
 
     [Fact]
@@ -168,6 +174,11 @@ public class Level2And3Tests
         BigRainController bigRain = Level3(new Vector3(0f, 4f, 0f));
         SceneHost.Run(1f);
         Assert.True(gv.activeSelf);
+        Assert.True(bigRain == null);
+
+        // 场景里没有 gv 文本时也照样销毁
+        bigRain = Level3(new Vector3(0f, 4f, 0f), false);
+        SceneHost.Run(1f);
         Assert.True(bigRain == null);
     }
 

@@ -35,6 +35,7 @@ public class BigRainController : MonoBehaviour
     private Rigidbody2D rb;
     private Vector3 currentScale;
     private float fallTime = 0f;
+    private bool isDestroyed = false; // 已请求销毁（Destroy在帧末生效），不再处理接触
     
     void Awake()
     {
@@ -257,7 +258,6 @@ public class BigRainController : MonoBehaviour
             if (gvText == null)
             {
                 Debug.LogError("CheckOutOfBounds: 重新查找后gvText仍为null，无法显示UI");
-                return;
             }
         }
         
@@ -447,6 +447,7 @@ public class BigRainController : MonoBehaviour
     
     void OnContactWithRain4()
     {
+        if (isDestroyed) return;
         Debug.Log("=== OnContactWithRain4方法被调用 ===");
         
         // 确保rain4Controller不为空
@@ -504,6 +505,7 @@ public class BigRainController : MonoBehaviour
     /// </summary>
     void DestroyBigRain()
     {
+        isDestroyed = true;
         Destroy(gameObject);
     }
     
@@ -540,6 +542,7 @@ public class BigRainController : MonoBehaviour
     /// </summary>
     void OnContactWithLadybug(GameObject ladybugObject, Vector3 contactPoint)
     {
+        if (isDestroyed) return;
         // 播放碰撞音效（按照设计稿播放bug的声音）
         waterCollisionSound.Invoke();
         
@@ -591,7 +594,8 @@ public class BigRainController : MonoBehaviour
         
         // 2. 增强摄像机震动效果
         Debug.Log("开始摄像机震动效果...");
-        StartCoroutine(CameraShake(0.1f, 0.1f));
+        // 自身在帧末销毁，震动协程放在临时协程运行器上，才能跑完并把摄像机复位
+        new GameObject("TempCoroutineRunner").AddComponent<TempCoroutineRunner>().StartCoroutine(CameraShake(0.1f, 0.1f));
         
         // 3. 激活bigRainContactLadybugp对象（使用更安全的协程方式）
         if (bigRainContactLadybugp != null)
