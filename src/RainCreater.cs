@@ -46,6 +46,7 @@ public class RainCreater : MonoBehaviour
     
     // 对象池相关
     private Queue<GameObject> rainDropPool = new Queue<GameObject>();
+    private Sprite rainDropSprite; // 手动创建的雨滴共用一个圆形精灵
 
     /// <summary>
     /// 初始化生成器
@@ -226,7 +227,11 @@ public class RainCreater : MonoBehaviour
         
         // 添加必要的组件
         SpriteRenderer renderer = drop.AddComponent<SpriteRenderer>();
-        renderer.sprite = CreateCircleSprite();
+        if (rainDropSprite == null)
+        {
+            rainDropSprite = CreateCircleSprite();
+        }
+        renderer.sprite = rainDropSprite;
         renderer.color = rainColor;
         
         Rigidbody2D rb = drop.AddComponent<Rigidbody2D>();

@@ -12,6 +12,8 @@ public class TrailRenderer
     private const float TRAIL_LIFETIME = 2f; // 轨迹点的生命周期（秒）
     private const float FADE_SPEED = 1.5f;  // 轨迹消失速度
     private List<TrailPoint> pathPoints = new List<TrailPoint>(); // 使用带时间戳的轨迹点
+    private Color headColor = new Color(0.4f, 0.7f, 1f);  // 头部颜色（天蓝色）
+    private Color tailColor = new Color(0.2f, 0.5f, 0.9f); // 尾部颜色（亮蓝）
     
     // 轨迹点结构，包含位置、时间戳和透明度
     private struct TrailPoint {
@@ -105,6 +107,8 @@ public class TrailRenderer
                     lineRenderer.material = source.lineRenderer.material;
                     lineRenderer.startColor = source.lineRenderer.startColor;
                     lineRenderer.endColor = source.lineRenderer.endColor;
+                    headColor = source.headColor;
+                    tailColor = source.tailColor;
                     lineRenderer.startWidth = source.lineRenderer.startWidth;
                     lineRenderer.endWidth = source.lineRenderer.endWidth;
                     lineRenderer.numCapVertices = source.lineRenderer.numCapVertices;
@@ -212,10 +216,10 @@ public class TrailRenderer
             int pointIndex = (int)((i / (float)(gradientSteps - 1)) * (pathPoints.Count - 1));
             float t = i / (float)(gradientSteps - 1);
             
-            // 动态插值颜色，从亮蓝到天蓝色
+            // 动态插值颜色，从尾部颜色到头部颜色
             Color dynamicColor = Color.Lerp(
-                new Color(0.2f, 0.5f, 0.9f),   // 尾部颜色
-                new Color(0.4f, 0.7f, 1f),      // 头部颜色
+                tailColor,   // 尾部颜色
+                headColor,   // 头部颜色
                 t
             );
             
@@ -286,6 +290,7 @@ public class TrailRenderer
         if (lineRenderer != null) {
             lineRenderer.startColor = new Color(color.r, color.g, color.b, lineRenderer.startColor.a);
             lineRenderer.endColor = new Color(color.r, color.g, color.b, lineRenderer.endColor.a);
+            headColor = tailColor = color; // 渐变每次更新都用这个颜色
         }
     }
     

@@ -115,8 +115,9 @@ public class Rain4Controller : RainController
         }
     }
 
-    void Update()
+    protected override void Update()
     {
+        base.Update(); // 轨迹更新与有控制权时的下落速度修正
         if (!isDragging && !hasControl)
         {
             HandleRain4FreeFall();

@@ -140,7 +140,7 @@ public abstract class RainController : MonoBehaviour
                 float distance = Vector2.Distance(new Vector2(y, x), center);
                 if (distance <= radius)
                 {
-                    pixels[x * size + y] = Color.clear;
+                    pixels[x * size + y] = Color.white;
                 }
                 else
                 {
