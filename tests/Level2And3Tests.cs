@@ -136,8 +136,9 @@ public class Level2And3Tests
         bigRain.waterCollisionSound.AddListener(() => sounds++);
         int rain4Sounds = 0;
         rain4.waterCollisionSound.AddListener(() => rain4Sounds++);
+        bigRain.SetParameters(0f, 0f, 0.1f);
         Engine.Step(SceneHost.Frame);
-        Assert.Equal(2f, rain4.transform.localScale.x, 2);
+        Assert.Equal(2f, rain4.transform.localScale.x, 4);
         Assert.Equal(1, sounds);
         Assert.Equal(1, rain4Sounds);
     }
