@@ -172,8 +172,7 @@ public class RainCreater : MonoBehaviour
         if (rainDropPool.Count > 0)
         {
             // 从池中获取
-            GameObject pooledDrop = rainDropPool.Dequeue();
-            return pooledDrop;
+            return rainDropPool.Dequeue();
         }
         
         // 池中没有可用雨滴，创建新的

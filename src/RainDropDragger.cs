@@ -71,7 +71,7 @@ public class RainDropDragger : MonoBehaviour
         
         // 检查是否碰到了开始按钮或LevelMenu
         UnityEngine.EventSystems.PointerEventData pointerEventData = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current);
-        pointerEventData.position = (Vector2)UnityEngine.Camera.main.WorldToScreenPoint(transform.position);
+        pointerEventData.position = UnityEngine.Camera.main.WorldToScreenPoint(transform.position);
         
         List<UnityEngine.EventSystems.RaycastResult> results = new List<UnityEngine.EventSystems.RaycastResult>();
         UnityEngine.EventSystems.EventSystem.current.RaycastAll(pointerEventData, results);
