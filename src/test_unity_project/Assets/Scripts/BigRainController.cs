@@ -315,13 +315,13 @@ public class BigRainController : MonoBehaviour
             return;
         }
         
-        // 检查rain4是否有Unity内置的TrailRenderer组件
+        // 检查rain4是否有绘制轨迹的LineRenderer组件
         if (rain4Trail == null)
         {
             rain4Trail = rain4Object.GetComponent<LineRenderer>();
             if (rain4Trail == null)
             {
-                Debug.LogWarning("BigRainController: rain4没有Unity内置的TrailRenderer组件");
+                Debug.LogWarning("BigRainController: rain4没有绘制轨迹的LineRenderer组件");
                 return;
             }
         }
@@ -349,7 +349,7 @@ public class BigRainController : MonoBehaviour
             return;
         }
         
-        // 检查是否有TrailRenderer并且是否启用
+        // 检查轨迹的LineRenderer是否启用
         if (rain4Trail.enabled && rain4Trail.positionCount > 0)
         {
             // 获取轨迹点数组
